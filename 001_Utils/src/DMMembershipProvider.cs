@@ -541,7 +541,7 @@ public class DMMembershipProvider : MembershipProvider
                 };
             // Define Values
 
-            arg[0].Value = roleInformation;
+            arg[0].Value = roleInformation.OuterXml;
             arg[1].Value = userPass;
             arg[2].Value = userLogon;
             arg[3].Value = defaultDivision;

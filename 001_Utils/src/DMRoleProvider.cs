@@ -207,8 +207,8 @@ public class DMRoleProvider : RoleProvider
             // Users go in @RoleName and roles in @Description, so the parameter names do not match
             // their contents; the stored procedure depends on this order.
             SqlParameter[] argsParam = new SqlParameter[] {
-                new SqlParameter ("@RoleName", SqlDbType.Xml) { Value = xmlDoc },
-                new SqlParameter ("@Description", SqlDbType.Xml) { Value = xmlDocDes }
+                new SqlParameter ("@RoleName", SqlDbType.Xml) { Value = xmlDoc.OuterXml },
+                new SqlParameter ("@Description", SqlDbType.Xml) { Value = xmlDocDes.OuterXml }
             };
             //we execute the procedure
             cumHelper.ExecuteNonQuery(sproc, CommandType.StoredProcedure, argsParam);
@@ -497,9 +497,8 @@ public class DMRoleProvider : RoleProvider
         string sproc;
         try
         {
-            // The stored procedure runs first, so users are already disassociated before the
-            // checks and the audited delete below; a role that fails RoleExists throws only after
-            // that call has completed.
+            // The stored procedure runs first, before the checks and the audited delete below; a
+            // role that fails RoleExists throws only after that call has completed.
             sproc = "DisAssociateUsersRoles";
             XmlDataDocument xmlDoc = new XmlDataDocument();
             XmlDataDocument xmlDocDes = new XmlDataDocument();
@@ -526,8 +525,8 @@ public class DMRoleProvider : RoleProvider
 
 
             SqlParameter[] argsParam = new SqlParameter[] {
-                new SqlParameter ("@RoleName", SqlDbType.Xml) { Value = xmlDoc },
-                new SqlParameter ("@Description", SqlDbType.Xml) { Value = xmlDocDes }
+                new SqlParameter ("@RoleName", SqlDbType.Xml) { Value = xmlDoc.OuterXml },
+                new SqlParameter ("@Description", SqlDbType.Xml) { Value = xmlDocDes.OuterXml }
             };
             //we execute the procedure
             cumHelper.ExecuteNonQuery(sproc, CommandType.StoredProcedure, argsParam);

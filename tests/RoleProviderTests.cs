@@ -1,0 +1,112 @@
+using System;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Web.Security;
+using ValdaNor.Utils.Database;
+using Xunit;
+
+public class RoleProviderTests
+{
+    public RoleProviderTests()
+    {
+        AspNet.Get("Test.aspx", user: "admin");
+    }
+
+    static DMRoleProvider Provider
+    {
+        get { return (DMRoleProvider)Roles.Provider; }
+    }
+
+    public static int RoleId(string roleName)
+    {
+        return new MSSQLHelper("CustomConnectionString").ExecuteScalar<int>("SELECT RoleID FROM tbl_roles WHERE RoleName = @RoleName", new SqlParameter("@RoleName", roleName));
+    }
+
+    static string NewUser(out string logon)
+    {
+        logon = MembershipProviderTests.NewName("ru");
+        return MembershipProviderTests.CreateUser(logon).ProviderUserKey.ToString();
+    }
+
+    [Fact]
+    public void CreateRoleAddsARoleThatExistsAndIsCounted()
+    {
+        string role = MembershipProviderTests.NewName("r");
+        int before = Provider.RolesAmount;
+
+        Roles.CreateRole(role);
+
+        Assert.True(Roles.RoleExists(role));
+        Assert.False(Roles.RoleExists(MembershipProviderTests.NewName("none")));
+        Assert.Equal(before + 1, Provider.RolesAmount);
+        Assert.Contains(role, Roles.GetAllRoles());
+    }
+
+    [Fact]
+    public void UpdateRoleRenamesTheRole()
+    {
+        string role = MembershipProviderTests.NewName("r"), renamed = MembershipProviderTests.NewName("n");
+        Roles.CreateRole(role);
+
+        Provider.UpdateRole(RoleId(role).ToString(), renamed);
+
+        Assert.False(Roles.RoleExists(role));
+        Assert.True(Roles.RoleExists(renamed));
+    }
+
+    [Fact]
+    public void DeleteRoleRemovesTheRole()
+    {
+        string role = MembershipProviderTests.NewName("r");
+        Roles.CreateRole(role);
+
+        Assert.True(Roles.DeleteRole(role, false));
+
+        Assert.False(Roles.RoleExists(role));
+        Assert.DoesNotContain(role, Roles.GetAllRoles());
+    }
+
+    [Fact]
+    public void AddUsersToRolesPutsTheUsersInEveryRole()
+    {
+        string first = MembershipProviderTests.NewName("r"), second = MembershipProviderTests.NewName("r"), other = MembershipProviderTests.NewName("r");
+        Roles.CreateRole(first);
+        Roles.CreateRole(second);
+        Roles.CreateRole(other);
+        string anaLogon, rui;
+        string ana = NewUser(out anaLogon);
+        string ruiId = NewUser(out rui);
+
+        Provider.AddUsersToRoles(new[] { ana, ruiId }, new[] { first, second });
+
+        Assert.True(Provider.IsUserInRole(ana, first));
+        Assert.True(Provider.IsUserInRole(ruiId, second));
+        Assert.False(Provider.IsUserInRole(ana, other));
+        Assert.Equal(new[] { first, second }.OrderBy(r => r), Provider.GetRolesForUser(anaLogon));
+        Assert.Equal(new[] { anaLogon, rui }.OrderBy(u => u), Provider.GetUsersInRole(first));
+        Assert.Empty(Provider.GetUsersInRole(other));
+        Assert.Contains(rui, Provider.FindUsersInRole(second, rui));
+    }
+
+    [Fact]
+    public void RemoveUsersFromRolesRemovesThemWithTheirHistoryAndRefusesAnUnknownRole()
+    {
+        string kept = MembershipProviderTests.NewName("r"), removed = MembershipProviderTests.NewName("r");
+        Roles.CreateRole(kept);
+        Roles.CreateRole(removed);
+        string logon;
+        string user = NewUser(out logon);
+        Provider.AddUsersToRoles(new[] { user }, new[] { kept, removed });
+        MSSQLHelper database = new MSSQLHelper("CustomConnectionString");
+        int utrid = database.ExecuteScalar<int>("SELECT UTRID FROM tbl_usersInRoles WHERE UserID = @UserID AND RoleID = @RoleID",
+            new SqlParameter("@UserID", int.Parse(user)), new SqlParameter("@RoleID", RoleId(removed)));
+
+        Provider.RemoveUsersFromRoles(new[] { user }, new[] { removed });
+
+        Assert.Equal(new[] { kept }, Provider.GetRolesForUser(logon));
+        Assert.Equal("admin", database.ExecuteScalar<string>("SELECT UserHist FROM tbl_hist_usersInRoles WHERE UTRID = @UTRID AND ActionHist = 'Delete'",
+            new SqlParameter("@UTRID", utrid)));
+        Exception unknown = Assert.Throws<Exception>(() => Provider.RemoveUsersFromRoles(new[] { user }, new[] { MembershipProviderTests.NewName("none") }));
+        Assert.Equal("Role name not found.", unknown.Message);
+    }
+}
