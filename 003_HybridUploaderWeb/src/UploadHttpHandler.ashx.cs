@@ -5,6 +5,9 @@ using System.Web;
 using System.IO;
 using System.Web.Configuration;
 using System.Text.RegularExpressions;
+using System.Data;
+using System.Data.SqlClient;
+using ValdaNor.Utils.Database;
 
 namespace HybridUploader.Web
 {
@@ -173,6 +176,16 @@ namespace HybridUploader.Web
         /// <param name="fileContentType">fileContentType</param>
         private void SaveInDataBase(string uploadCategory, string uploadCategoryID, string uploadFileName, string finalPath, string uploadFileDescription, string fileContentType)
         {
+            SqlParameter[] arg = new SqlParameter[6]{
+                new SqlParameter("@UploadCategory", SqlDbType.NVarChar, 50) { Value = uploadCategory },
+                new SqlParameter("@UploadCategoryID", SqlDbType.NVarChar, 50) { Value = uploadCategoryID },
+                new SqlParameter("@FileName", SqlDbType.NVarChar, 255) { Value = uploadFileName },
+                new SqlParameter("@FinalPath", SqlDbType.NVarChar, 1000) { Value = finalPath },
+                new SqlParameter("@Description", SqlDbType.NVarChar, 1000) { Value = uploadFileDescription },
+                new SqlParameter("@ContentType", SqlDbType.NVarChar, 100) { Value = fileContentType }
+            };
+
+            new MSSQLHelper().ExecuteNonQuery("iDocument", CommandType.StoredProcedure, arg);
         }
 
         /// <summary>
@@ -246,7 +259,7 @@ namespace HybridUploader.Web
 
                 //Lista de parametros para montar o caminho para a respectiva pasta de gravação Ex: valor da chave + ID da entidade(Cliente, Project ou Supplier) + Tipo de documento + Nome do arquivo
                 //Obs: Caso o "fileName" esteja em branco ele então lhe retornará apenas o caminho até a pasta de gravação e não o caminho até o arquivo de fato. É utilizado isso para facilitar checks de pastas.
-                fileUploadPath.AppendFormat("{0}\\{1}\\{2}\\{3}", rootServerAplicationDirectory, uploadCategoryID, documentTypeDirectory, fileName);
+                fileUploadPath.AppendFormat("{0}{4}{1}{4}{2}{4}{3}", rootServerAplicationDirectory, uploadCategoryID, documentTypeDirectory, fileName, Path.DirectorySeparatorChar);
 
                 if ((!string.IsNullOrEmpty(fileName) && Path.GetFileName(fileName) != fileName)
                     || !IsWithinDirectory(rootServerAplicationDirectory, fileUploadPath.ToString()))

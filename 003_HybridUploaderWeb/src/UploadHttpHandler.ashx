@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="UploadHttpHandler.ashx.cs" Class="HybridUploader.Web.UploadHttpHandler" %>
