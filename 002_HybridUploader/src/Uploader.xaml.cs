@@ -55,6 +55,12 @@ namespace HybridUploader
             Files = new ObservableCollection<FileToUpload>();
             BOpt = new BulkOperation();
 
+            // ExtendedImage reads only the formats whose decoders are registered.
+            Decoders.AddDecoder<BmpDecoder>();
+            Decoders.AddDecoder<GifDecoder>();
+            Decoders.AddDecoder<JpegDecoder>();
+            Decoders.AddDecoder<PngDecoder>();
+
             SilverlightHost host = new SilverlightHost();
 
             // The indexer throws if one of these init parameters is missing from the host page, so

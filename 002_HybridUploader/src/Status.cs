@@ -1,0 +1,13 @@
+namespace HybridUploader
+{
+    /// <summary>
+    /// The stage of a queued file: waiting, being resized, being uploaded, done.
+    /// </summary>
+    public enum Status
+    {
+        Pending,
+        Resizing,
+        Uploading,
+        Complete
+    }
+}
