@@ -47,8 +47,10 @@ start_database() {
     [ -d "/etc/postgresql/$version/main" ] || pg_createcluster "$version" main
     pg_ctlcluster "$version" main start 2>/dev/null || pg_ctlcluster "$version" main status >/dev/null
     wait_for_port 5432
+    # The tests start from a new database, made from the schemas as they are now.
+    [ -n "${FRESH_DATABASE:-}" ] && su postgres -c "psql -q -c 'DROP DATABASE IF EXISTS security'"
     if [ -z "$(su postgres -c "psql -tAc \"SELECT 1 FROM pg_database WHERE datname = 'security'\"")" ]; then
-        su postgres -c "psql -q -c \"CREATE ROLE security LOGIN PASSWORD 'security'\" -c \"CREATE DATABASE security OWNER security\""
+        su postgres -c "psql -q -c \"DROP ROLE IF EXISTS security\" -c \"CREATE ROLE security LOGIN PASSWORD 'security'\" -c \"CREATE DATABASE security OWNER security\""
         for schema in 001_Utils/sql/Security.sql 003_HybridUploaderWeb/sql/Documents.sql; do
             PGPASSWORD=security psql -h localhost -U security -d security -q -v ON_ERROR_STOP=1 -f "$schema"
         done
@@ -121,7 +123,7 @@ stop() {
 }
 
 run_tests() {
-    start
+    FRESH_DATABASE=1 start
     trap stop EXIT
     SITE_URL=http://127.0.0.1:$SITE_PORT dotnet test tests/Security.Tests.csproj --no-build -nologo
 }
