@@ -45,7 +45,10 @@ start_database() {
     local version
     version=$(ls /usr/lib/postgresql | sort -n | tail -n 1)
     [ -d "/etc/postgresql/$version/main" ] || pg_createcluster "$version" main
-    pg_ctlcluster "$version" main start 2>/dev/null || pg_ctlcluster "$version" main status >/dev/null
+    if ! pg_ctlcluster "$version" main status >/dev/null 2>&1; then
+        pg_ctlcluster "$version" main start
+        echo "$version" > "$RUN/postgresql.started"
+    fi
     wait_for_port 5432
     # The tests start from a new database, made from the schemas as they are now.
     [ -n "${FRESH_DATABASE:-}" ] && su postgres -c "psql -q -c 'DROP DATABASE IF EXISTS security'"
@@ -120,6 +123,10 @@ stop() {
             rm -f "$RUN/$name.pid"
         fi
     done
+    if [ -f "$RUN/postgresql.started" ]; then
+        pg_ctlcluster "$(cat "$RUN/postgresql.started")" main stop || true
+        rm -f "$RUN/postgresql.started"
+    fi
 }
 
 run_tests() {
