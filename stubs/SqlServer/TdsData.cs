@@ -158,7 +158,7 @@ namespace SqlServer
     /// <summary>Writes a PostgreSQL result as COLMETADATA and ROW tokens with SQL Server's types.</summary>
     public static class ResultSet
     {
-        enum Kind { Int, SmallInt, BigInt, Bit, Float, DateTime, Text }
+        enum Kind { Int, SmallInt, Bit, DateTime, Text }
 
         public static long Write(TdsWriter response, NpgsqlDataReader reader)
         {
@@ -171,11 +171,7 @@ namespace SqlServer
                 {
                     case "integer": kinds[i] = Kind.Int; response.Byte(0x26).Byte(4); break;
                     case "smallint": kinds[i] = Kind.SmallInt; response.Byte(0x26).Byte(2); break;
-                    case "bigint": kinds[i] = Kind.BigInt; response.Byte(0x26).Byte(8); break;
                     case "boolean": kinds[i] = Kind.Bit; response.Byte(0x68).Byte(1); break;
-                    case "real":
-                    case "double precision":
-                    case "numeric": kinds[i] = Kind.Float; response.Byte(0x6D).Byte(8); break;
                     case "date":
                     case "timestamp without time zone":
                     case "timestamp with time zone": kinds[i] = Kind.DateTime; response.Byte(0x6F).Byte(8); break;
@@ -196,9 +192,7 @@ namespace SqlServer
                     {
                         case Kind.Int: if (isNull) response.Byte(0); else response.Byte(4).Int(reader.GetInt32(i)); break;
                         case Kind.SmallInt: if (isNull) response.Byte(0); else response.Byte(2).UShort(reader.GetInt16(i)); break;
-                        case Kind.BigInt: if (isNull) response.Byte(0); else response.Byte(8).Long(reader.GetInt64(i)); break;
                         case Kind.Bit: if (isNull) response.Byte(0); else response.Byte(1).Byte(reader.GetBoolean(i) ? (byte)1 : (byte)0); break;
-                        case Kind.Float: if (isNull) response.Byte(0); else response.Byte(8).Bytes(BitConverter.GetBytes(Convert.ToDouble(reader.GetValue(i)))); break;
                         case Kind.DateTime:
                             if (isNull) response.Byte(0);
                             else
