@@ -6,6 +6,7 @@ using System.Text;
 using System.Web;
 using System.Web.Configuration;
 using System.Web.Hosting;
+using System.Web.SessionState;
 using Xunit;
 
 // The tests share the AppDomain's ASP.NET state, the database and the event log.
@@ -46,6 +47,14 @@ public static class AspNet
         body.Write(content, 0, content.Length);
         body.Write(tail, 0, tail.Length);
         return Current(new Request(page, "", "POST", "multipart/form-data; boundary=" + boundary, body.ToArray()), null);
+    }
+
+    /// <summary>An in-process session, handed to the context as the session state module does.</summary>
+    public static HttpSessionState AddSession(HttpContext context)
+    {
+        SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("s1", new SessionStateItemCollection(),
+            new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+        return context.Session;
     }
 
     static HttpContext Current(Request request, string user)

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Web;
-using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using ValdaNor.Utils;
@@ -88,8 +87,7 @@ public class ExtensionMethodsTests
     public void SessionGetValueGivesTheDefaultWhenMissingOrOfAnotherType()
     {
         HttpContext context = AspNet.Get("Test.aspx");
-        SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("s1", new SessionStateItemCollection(),
-            new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+        AspNet.AddSession(context);
         context.Session["count"] = 3;
         context.Session["name"] = "three";
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Web;
-using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
@@ -163,9 +162,7 @@ public class PageTests
 
         Run(page => read = page.UserInformation, context =>
         {
-            SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("s1", new SessionStateItemCollection(),
-                new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
-            context.Session["UserInformation"] = stored;
+            AspNet.AddSession(context)["UserInformation"] = stored;
         });
 
         Assert.Same(stored, read);
