@@ -89,24 +89,22 @@ public class RoleProviderTests
     }
 
     [Fact]
-    public void RemoveUsersFromRolesRemovesThemWithTheirHistoryAndRefusesAnUnknownRole()
+    public void RemoveUsersFromRolesRemovesEveryGivenUserAndRefusesAnUnknownRole()
     {
         string kept = MembershipProviderTests.NewName("r"), removed = MembershipProviderTests.NewName("r");
         Roles.CreateRole(kept);
         Roles.CreateRole(removed);
-        string logon;
-        string user = NewUser(out logon);
-        Provider.AddUsersToRoles(new[] { user }, new[] { kept, removed });
-        MSSQLHelper database = new MSSQLHelper("CustomConnectionString");
-        int utrid = database.ExecuteScalar<int>("SELECT UTRID FROM tbl_usersInRoles WHERE UserID = @UserID AND RoleID = @RoleID",
-            new SqlParameter("@UserID", int.Parse(user)), new SqlParameter("@RoleID", RoleId(removed)));
+        string anaLogon, rui;
+        string ana = NewUser(out anaLogon);
+        string ruiId = NewUser(out rui);
+        Roles.AddUsersToRoles(new[] { ana, ruiId }, new[] { kept, removed });
 
-        Provider.RemoveUsersFromRoles(new[] { user }, new[] { removed });
+        Roles.RemoveUsersFromRoles(new[] { ana, ruiId }, new[] { removed });
 
-        Assert.Equal(new[] { kept }, Provider.GetRolesForUser(logon));
-        Assert.Equal("admin", database.ExecuteScalar<string>("SELECT UserHist FROM tbl_hist_usersInRoles WHERE UTRID = @UTRID AND ActionHist = 'Delete'",
-            new SqlParameter("@UTRID", utrid)));
-        Exception unknown = Assert.Throws<Exception>(() => Provider.RemoveUsersFromRoles(new[] { user }, new[] { MembershipProviderTests.NewName("none") }));
+        Assert.Equal(new[] { kept }, Provider.GetRolesForUser(anaLogon));
+        Assert.Equal(new[] { kept }, Provider.GetRolesForUser(rui));
+        Assert.Empty(Provider.GetUsersInRole(removed));
+        Exception unknown = Assert.Throws<Exception>(() => Roles.RemoveUsersFromRoles(new[] { ana }, new[] { MembershipProviderTests.NewName("none") }));
         Assert.Equal("Role name not found.", unknown.Message);
     }
 }

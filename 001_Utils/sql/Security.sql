@@ -182,10 +182,14 @@ LANGUAGE sql AS $$
     ON CONFLICT DO NOTHING
 $$;
 
--- Takes RemoveUsersFromRoles' documents, as AssociateUsersRoles does; the rows themselves are
--- removed by the provider afterwards, each with its history row, in one transaction.
+-- RemoveUsersFromRoles' documents, laid out as AssociateUsersRoles' are.
 CREATE FUNCTION DisAssociateUsersRoles(RoleName xml, Description xml) RETURNS void
-LANGUAGE sql AS $$ SELECT $$;
+LANGUAGE sql AS $$
+    DELETE FROM tbl_usersInRoles ur USING tbl_users u, tbl_roles r
+    WHERE ur.UserID = u.UserID AND ur.RoleID = r.RoleID
+      AND u.UserID::text IN (SELECT unnest(xpath('/users/user/name/text()', DisAssociateUsersRoles.RoleName))::text)
+      AND r.RoleName IN (SELECT unnest(xpath('/roles/user/name/text()', DisAssociateUsersRoles.Description))::text)
+$$;
 
 CREATE FUNCTION iRole(RoleName varchar, Description varchar) RETURNS void
 LANGUAGE sql AS $$ INSERT INTO tbl_roles (RoleName, Description) VALUES (iRole.RoleName, iRole.Description) $$;

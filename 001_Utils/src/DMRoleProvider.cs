@@ -497,8 +497,9 @@ public class DMRoleProvider : RoleProvider
         string sproc;
         try
         {
-            // The stored procedure runs first, before the checks and the audited delete below; a
-            // role that fails RoleExists throws only after that call has completed.
+            // The stored procedure runs first, so users are already disassociated before the
+            // checks and the audited delete below; a role that fails RoleExists throws only after
+            // that call has completed.
             sproc = "DisAssociateUsersRoles";
             XmlDataDocument xmlDoc = new XmlDataDocument();
             XmlDataDocument xmlDocDes = new XmlDataDocument();
