@@ -4,6 +4,10 @@
 <html xmlns="http://www.w3.org/1999/xhtml">
 <head id="Head1" runat="server">
     <title>HybridUploader</title>
+    <style type="text/css">
+        html, body, form, #silverlightControlHost { height: 100%; }
+        body { margin: 0; }
+    </style>
 </head>
 <body>
     <form id="form1" runat="server">
