@@ -66,6 +66,8 @@ public class UploadSiteTests
         string saved = Path.Combine(Folder("TechnicalDocuments"), "report.pdf");
         Assert.Equal("first,second,last", File.ReadAllText(saved));
         Assert.False(File.Exists(Path.Combine(Folder("TechnicalDocuments"), guid)));
+        Assert.Equal(HttpStatusCode.BadRequest, SendChunk("other.pdf", ".pdf", "report.pdf", "TechnicalDocuments", true, Encoding.ASCII.GetBytes("more"), out body));
+        Assert.Equal("first,second,last", File.ReadAllText(saved));
         using (SqlDataReader record = new MSSQLHelper().ExecuteReader(
             "SELECT UploadCategory, FileName, Description, ContentType FROM tbl_documents WHERE UploadCategoryID = @UploadCategoryID",
             new SqlParameter("@UploadCategoryID", categoryId)))
@@ -94,11 +96,17 @@ public class UploadSiteTests
         Upload("plan.txt", ".txt", "Budgets", "two");
         Upload("plan.txt", ".txt", "Budgets", "three");
         Upload("plan (2).txt", ".txt", "Budgets", "four");
+        Upload("notes", "", "Budgets", "five");
+        Upload("notes", "", "Budgets", "six");
+        Upload("notes", "", "Budgets", "seven");
 
         Assert.Equal("one", File.ReadAllText(Path.Combine(Folder("Budgets"), "plan.txt")));
         Assert.Equal("two", File.ReadAllText(Path.Combine(Folder("Budgets"), "plan (1).txt")));
         Assert.Equal("three", File.ReadAllText(Path.Combine(Folder("Budgets"), "plan (2).txt")));
         Assert.Equal("four", File.ReadAllText(Path.Combine(Folder("Budgets"), "plan (3).txt")));
+        Assert.Equal("five", File.ReadAllText(Path.Combine(Folder("Budgets"), "notes")));
+        Assert.Equal("six", File.ReadAllText(Path.Combine(Folder("Budgets"), "notes (1)")));
+        Assert.Equal("seven", File.ReadAllText(Path.Combine(Folder("Budgets"), "notes (2)")));
     }
 
     [Fact]
@@ -110,6 +118,7 @@ public class UploadSiteTests
 
         Assert.Equal(HttpStatusCode.BadRequest, SendChunk("../../escaped.txt", ".txt", guid, "Budgets", true, Encoding.ASCII.GetBytes("y"), out body));
         Assert.Equal(HttpStatusCode.BadRequest, SendChunk("plan.txt", ".txt", "", "../../../Elsewhere", true, Encoding.ASCII.GetBytes("z"), out body));
+        Assert.Equal(HttpStatusCode.BadRequest, SendChunk("", ".txt", guid, "Budgets", true, Encoding.ASCII.GetBytes("w"), out body));
         Assert.False(File.Exists(Path.Combine(AspNet.SiteFolder, "Documents", "Customer", "escaped.txt")));
         Assert.False(Directory.Exists(Path.Combine(AspNet.SiteFolder, "Documents", "Elsewhere")));
     }

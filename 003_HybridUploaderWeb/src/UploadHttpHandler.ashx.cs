@@ -71,6 +71,12 @@ namespace HybridUploader.Web
             }
             else
             {
+                Guid chunkGUID;
+                if (!Guid.TryParse(uploadFileGUID, out chunkGUID))
+                {
+                    throw new HttpException(400, "Invalid upload GUID.");
+                }
+
                 tempFilePath = GetFileUploadPath(uploadCategory, uploadCategoryID, documentTypeDirectory, uploadFileGUID);
 
                 using (FileStream serverStreamCreate = File.Open(tempFilePath, FileMode.Append))
@@ -82,17 +88,22 @@ namespace HybridUploader.Web
 
             if (uploadIsLastChunk)
             {
+                if (string.IsNullOrEmpty(uploadFileName))
+                {
+                    throw new HttpException(400, "Missing file name.");
+                }
+
                 if (File.Exists(tempFilePath))
                 {
                     string fileExtension = Path.GetExtension(uploadFileName);
-                    string fileName = uploadFileName.Replace(fileExtension, string.Empty);
+                    string fileName = Path.GetFileNameWithoutExtension(uploadFileName);
                     string verifyFilePath = string.Empty;
 
                     //É uma extensão diferente para os arquivos PNG's enviados pelo Silverlight, para que assim os mesmos não sejam interpretados erroneamente.
                     //Obs: Caso a extensão enviada no parâmetro uploadFileExtension seja .png, o nome do arquivo passa a usar essa extensão.
                     if (uploadFileExtension == ".png")
                     {
-                        uploadFileName = uploadFileName.Replace(fileExtension, uploadFileExtension);
+                        uploadFileName = Path.ChangeExtension(uploadFileName, uploadFileExtension);
                         fileExtension = ".png";
                     }
 
@@ -130,8 +141,8 @@ namespace HybridUploader.Web
 
                         Match coincidence = pattern.Match(uploadFileName);
 
-                        //O retorno do regex sempre é 2 posições, a matching e a captura.
-                        if (coincidence.Groups.Count > 1)
+                        //Quando o nome casa com o padrão, retira-se o trecho casado (a numeração e a extensão).
+                        if (coincidence.Success)
                         {
                             fileName = uploadFileName.Replace(coincidence.Groups[0].ToString(), string.Empty);
                             fileName = fileName.Trim();
