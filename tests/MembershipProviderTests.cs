@@ -103,7 +103,7 @@ public class MembershipProviderTests
         Assert.Equal(logon.ToLower() + "@example.com", byName.Email);
         Assert.Equal(userId, byKey.ProviderUserKey);
         Assert.Null(Membership.GetUser(NewName("nobody"), false));
-        Assert.Null(Provider.GetUser((object)userId, false));
+        Assert.Equal(logon, Provider.GetUser((object)userId, false).UserName);
     }
 
     [Fact]
@@ -129,18 +129,21 @@ public class MembershipProviderTests
         CreateUser(logon);
 
         Assert.Equal(9, Provider.ReturnCompanyID(logon, "secret"));
+        Assert.Throws<InvalidCastException>(() => Provider.ReturnCompanyID(logon, "wrong"));
     }
 
     [Fact]
-    public void SelectUserGivesTheColumnsOfTheUserRecord()
+    public void SelectUserGivesTheUserRecord()
     {
-        int userId = (int)CreateUser(NewName("s")).ProviderUserKey;
+        string logon = NewName("s");
+        int userId = (int)CreateUser(logon).ProviderUserKey;
 
         DataTable table = Provider.SelectUser(userId);
 
         Assert.Equal(new[] { "UserID", "UserLogon", "FirstName", "LastName", "UserEmail", "Active", "CompanyID", "SignatureFileName" },
             table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
         Assert.Equal(typeof(bool), table.Columns["Active"].DataType);
+        Assert.Equal(logon, Assert.Single(table.Rows.Cast<DataRow>())["UserLogon"]);
     }
 
     [Fact]

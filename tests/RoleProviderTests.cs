@@ -85,26 +85,33 @@ public class RoleProviderTests
         Assert.Equal(new[] { first, second }.OrderBy(r => r), Provider.GetRolesForUser(anaLogon));
         Assert.Equal(new[] { anaLogon, rui }.OrderBy(u => u), Provider.GetUsersInRole(first));
         Assert.Empty(Provider.GetUsersInRole(other));
-        Assert.Contains(rui, Provider.FindUsersInRole(second, rui));
+        Assert.Equal(new[] { rui }, Provider.FindUsersInRole(second, rui.Substring(2)));
+        Assert.Empty(Provider.FindUsersInRole(other, rui));
     }
 
     [Fact]
     public void RemoveUsersFromRolesRemovesEveryGivenUserAndRefusesAnUnknownRole()
     {
-        string kept = MembershipProviderTests.NewName("r"), removed = MembershipProviderTests.NewName("r");
+        string kept = MembershipProviderTests.NewName("r"), removed = MembershipProviderTests.NewName("r"), ruisOwn = MembershipProviderTests.NewName("r");
         Roles.CreateRole(kept);
         Roles.CreateRole(removed);
+        Roles.CreateRole(ruisOwn);
         string anaLogon, rui;
         string ana = NewUser(out anaLogon);
         string ruiId = NewUser(out rui);
         Roles.AddUsersToRoles(new[] { ana, ruiId }, new[] { kept, removed });
+        Roles.AddUsersToRoles(new[] { ruiId }, new[] { ruisOwn });
+        Exception unknown = Assert.Throws<Exception>(() => Roles.RemoveUsersFromRoles(new[] { ana }, new[] { removed, MembershipProviderTests.NewName("none") }));
+        Assert.Equal("Role name not found.", unknown.Message);
+        Assert.True(Provider.IsUserInRole(ana, removed));
 
-        Roles.RemoveUsersFromRoles(new[] { ana, ruiId }, new[] { removed });
+        Roles.RemoveUsersFromRoles(new[] { ana, ruiId }, new[] { removed, ruisOwn });
 
         Assert.Equal(new[] { kept }, Provider.GetRolesForUser(anaLogon));
         Assert.Equal(new[] { kept }, Provider.GetRolesForUser(rui));
         Assert.Empty(Provider.GetUsersInRole(removed));
-        Exception unknown = Assert.Throws<Exception>(() => Roles.RemoveUsersFromRoles(new[] { ana }, new[] { MembershipProviderTests.NewName("none") }));
-        Assert.Equal("Role name not found.", unknown.Message);
+        Assert.Equal(3, new MSSQLHelper("CustomConnectionString").ExecuteScalar<int>(
+            "SELECT CAST(COUNT(*) AS int) FROM tbl_hist_usersInRoles WHERE ActionHist = 'Delete' AND UserHist = 'admin' AND UserID IN (@Ana, @Rui)",
+            new SqlParameter("@Ana", int.Parse(ana)), new SqlParameter("@Rui", int.Parse(ruiId))));
     }
 }

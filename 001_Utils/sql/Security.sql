@@ -197,13 +197,16 @@ LANGUAGE sql AS $$ INSERT INTO tbl_roles (RoleName, Description) VALUES (iRole.R
 CREATE FUNCTION dRole(RoleName varchar) RETURNS void
 LANGUAGE sql AS $$ DELETE FROM tbl_roles r WHERE r.RoleName = dRole.RoleName $$;
 
--- The logons of the users in a role (its name comes as UserName); without it, of every user in a role.
-CREATE FUNCTION sGetUsersInRole(UserName varchar DEFAULT NULL) RETURNS TABLE ("UserLogon" varchar)
+-- The logons of the users in a role (its name comes as UserName), or in any role without it; with
+-- UsernameToMatch, only the logons that contain it.
+CREATE FUNCTION sGetUsersInRole(UserName varchar DEFAULT NULL, UsernameToMatch varchar DEFAULT NULL)
+RETURNS TABLE ("UserLogon" varchar)
 LANGUAGE sql AS $$
     SELECT DISTINCT u.UserLogon FROM tbl_users u
     JOIN tbl_usersInRoles ur ON ur.UserID = u.UserID
     JOIN tbl_roles r ON r.RoleID = ur.RoleID
-    WHERE sGetUsersInRole.UserName IS NULL OR r.RoleName = sGetUsersInRole.UserName
+    WHERE (sGetUsersInRole.UserName IS NULL OR r.RoleName = sGetUsersInRole.UserName)
+      AND (sGetUsersInRole.UsernameToMatch IS NULL OR u.UserLogon LIKE '%' || sGetUsersInRole.UsernameToMatch || '%')
     ORDER BY u.UserLogon
 $$;
 

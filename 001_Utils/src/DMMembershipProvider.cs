@@ -403,21 +403,26 @@ public class DMMembershipProvider : MembershipProvider
         // characters.
         arg[1].Value = WebConfigurationManager.AppSettings["AppName"];
 
-        // No try or finally: if a cast below throws, the reader is not closed here.
+        // The finally block closes the reader even when a cast below throws.
         System.Data.Common.DbDataReader dr = cumHelper.ExecuteReader(SPNAME, CommandType.StoredProcedure, arg);
 
-        if (dr.Read())
+        try
         {
-            // Direct casts need the three columns to be non-null ints; a DBNull or another numeric
-            // type throws InvalidCastException.
-            currentuserinfo.UserCompany = (int)dr["CompanyID"];
-            currentuserinfo.UserId = (int)dr["UserID"];
-            // The name given by the caller is stored, not one read from the database.
-            currentuserinfo.UserName = username;
-            currentuserinfo.RoleId = (int)dr["RoleID"];
+            if (dr.Read())
+            {
+                // Direct casts need the three columns to be non-null ints; a DBNull or another numeric
+                // type throws InvalidCastException.
+                currentuserinfo.UserCompany = (int)dr["CompanyID"];
+                currentuserinfo.UserId = (int)dr["UserID"];
+                // The name given by the caller is stored, not one read from the database.
+                currentuserinfo.UserName = username;
+                currentuserinfo.RoleId = (int)dr["RoleID"];
+            }
         }
-
-        dr.Close();
+        finally
+        {
+            dr.Close();
+        }
 
         return currentuserinfo;
     }
@@ -595,8 +600,7 @@ public class DMMembershipProvider : MembershipProvider
     } 
     
     /// <summary>
-    /// Returns the column layout of the procedure's first result set only, since Clone copies the
-    /// schema and none of the rows.
+    /// Returns the procedure's first result set: the user's record, with its column layout.
     /// </summary>
     public DataTable SelectUser(int UserID)
     {
@@ -614,7 +618,7 @@ public class DMMembershipProvider : MembershipProvider
                 };
             arg[0].Value = UserID;
             // If the procedure returns no result set, Tables[0] throws.
-            UserTable = cumHelper.ExecuteDataset(SPNAME, arg).Tables[0].Clone();
+            UserTable = cumHelper.ExecuteDataset(SPNAME, CommandType.StoredProcedure, arg).Tables[0].Copy();
 
         }
         catch (Exception ex)
@@ -844,11 +848,16 @@ public class DMMembershipProvider : MembershipProvider
     /// </returns>
     public override MembershipUser GetUser(object providerUserKey, bool userIsOnline)
     {
-        // Only string keys are looked up, as logons; any other key type, including an int user id,
-        // gives null.
+        // String keys are looked up as logons and int keys, the user ids this provider sets, by
+        // their record's logon; any other key type gives null.
         if (providerUserKey is string)
         {
             return GetUser((string)providerUserKey, userIsOnline);
+        }
+        if (providerUserKey is int)
+        {
+            DataTable user = SelectUser((int)providerUserKey);
+            return user.Rows.Count > 0 ? GetUser(user.Rows[0]["UserLogon"].ToString(), userIsOnline) : null;
         }
         return null;
     }

@@ -253,10 +253,13 @@ public class DMRoleProvider : RoleProvider
         try
         {
             string sproc = "dRole";
+            if (throwOnPopulatedRole && GetUsersInRole(roleName).Length > 0)
+            {
+                throw new ProviderException("Cannot delete a populated role.");
+            }
             SqlParameter[] argsParam = { new SqlParameter("@RoleName", SqlDbType.VarChar, 50) { Value = roleName } };
             cumHelper.ExecuteNonQuery(sproc, CommandType.StoredProcedure, argsParam);
-            // This returns true whenever the procedure does not throw; throwOnPopulatedRole is not
-            // checked here.
+            // This returns true whenever the procedure does not throw.
             return (true);
 
         }
@@ -281,9 +284,11 @@ public class DMRoleProvider : RoleProvider
 
         try
         {
-            // The stored procedure is called without parameters, so roleName and usernameToMatch
-            // do not affect the result; a null userLogon value makes GetString throw.
-            rs = cumHelper.ExecuteReader(sproc, CommandType.StoredProcedure);
+            // The role name goes in @UserName, as in GetUsersInRole, and the logons are those that
+            // contain usernameToMatch; a null userLogon value makes GetString throw.
+            rs = cumHelper.ExecuteReader(sproc, CommandType.StoredProcedure,
+                new SqlParameter("@UserName", SqlDbType.VarChar, 50) { Value = roleName },
+                new SqlParameter("@UsernameToMatch", SqlDbType.VarChar, 100) { Value = usernameToMatch });
 
             while (rs.Read())
             {
@@ -495,48 +500,6 @@ public class DMRoleProvider : RoleProvider
     public override void RemoveUsersFromRoles(string[] usernames, string[] roleNames)
     {
         string sproc;
-        try
-        {
-            // The stored procedure runs first, so users are already disassociated before the
-            // checks and the audited delete below; a role that fails RoleExists throws only after
-            // that call has completed.
-            sproc = "DisAssociateUsersRoles";
-            XmlDataDocument xmlDoc = new XmlDataDocument();
-            XmlDataDocument xmlDocDes = new XmlDataDocument();
-            XmlElement root = xmlDoc.CreateElement("users");
-            foreach (string username in usernames)
-            {
-                XmlElement node = xmlDoc.CreateElement("user");
-                XmlElement name = xmlDoc.CreateElement("name");
-                name.InnerText = username;
-                node.AppendChild(name);
-                root.AppendChild(node);
-            }
-            xmlDoc.AppendChild(root);
-            root = xmlDocDes.CreateElement("roles");
-            foreach (string rolename in roleNames)
-            {
-                XmlElement node = xmlDocDes.CreateElement("user");
-                XmlElement name = xmlDocDes.CreateElement("name");
-                name.InnerText = rolename;
-                node.AppendChild(name);
-                root.AppendChild(node);
-            }
-            xmlDocDes.AppendChild(root);
-
-
-            SqlParameter[] argsParam = new SqlParameter[] {
-                new SqlParameter ("@RoleName", SqlDbType.Xml) { Value = xmlDoc.OuterXml },
-                new SqlParameter ("@Description", SqlDbType.Xml) { Value = xmlDocDes.OuterXml }
-            };
-            //we execute the procedure
-            cumHelper.ExecuteNonQuery(sproc, CommandType.StoredProcedure, argsParam);
-        }
-        catch (SqlException e)
-        {
-            throw e;
-        }
-
         // OKRoleNames starts with one slot so the first match fills it and later matches grow the
         // array by one; the same role name can appear more than once when several users hold it.
         string[] OKRoleNames = new string[1];
@@ -620,10 +583,15 @@ public class DMRoleProvider : RoleProvider
                         command3.Parameters.Clear();
                         command3.Parameters.AddWithValue("@UserID", uName);
                         command3.Parameters.AddWithValue("@RoleID", roleID);
-                        // Parsing ToString() fails when no membership row exists, because
-                        // ExecuteScalar then returns null and ToString() throws; the history entry
-                        // needs this UTRID, so it must be read before the row is deleted.
-                        UTRID = int.Parse(command3.ExecuteScalar().ToString());
+                        // When no membership row exists (the user does not hold this role, or
+                        // it was removed earlier in this loop) the pair is skipped; the history
+                        // entry needs this UTRID, so it must be read before the row is deleted.
+                        object membership = command3.ExecuteScalar();
+                        if (membership == null)
+                        {
+                            continue;
+                        }
+                        UTRID = int.Parse(membership.ToString());
                         command4.Parameters.Clear();
                         command4.Parameters.AddWithValue("@UTRID", UTRID);
                         // The audit user comes from the current HTTP request, so this path needs a
@@ -663,6 +631,47 @@ public class DMRoleProvider : RoleProvider
                 if (command != null) command.Dispose();
                 if (connect != null) connect.Close();
             }
+        }
+
+        try
+        {
+            // The stored procedure runs last, after the checks and the audited delete above, so
+            // an unknown role throws before anything is removed and each removal is in the history.
+            sproc = "DisAssociateUsersRoles";
+            XmlDataDocument xmlDoc = new XmlDataDocument();
+            XmlDataDocument xmlDocDes = new XmlDataDocument();
+            XmlElement root = xmlDoc.CreateElement("users");
+            foreach (string username in usernames)
+            {
+                XmlElement node = xmlDoc.CreateElement("user");
+                XmlElement name = xmlDoc.CreateElement("name");
+                name.InnerText = username;
+                node.AppendChild(name);
+                root.AppendChild(node);
+            }
+            xmlDoc.AppendChild(root);
+            root = xmlDocDes.CreateElement("roles");
+            foreach (string rolename in roleNames)
+            {
+                XmlElement node = xmlDocDes.CreateElement("user");
+                XmlElement name = xmlDocDes.CreateElement("name");
+                name.InnerText = rolename;
+                node.AppendChild(name);
+                root.AppendChild(node);
+            }
+            xmlDocDes.AppendChild(root);
+
+
+            SqlParameter[] argsParam = new SqlParameter[] {
+                new SqlParameter ("@RoleName", SqlDbType.Xml) { Value = xmlDoc.OuterXml },
+                new SqlParameter ("@Description", SqlDbType.Xml) { Value = xmlDocDes.OuterXml }
+            };
+            //we execute the procedure
+            cumHelper.ExecuteNonQuery(sproc, CommandType.StoredProcedure, argsParam);
+        }
+        catch (SqlException e)
+        {
+            throw e;
         }
     }
 

@@ -136,6 +136,7 @@ namespace ValdaNor.Utils {
             graphic.DrawImage(thumb, 0, 0, 100, 100);
 
             graphic.Dispose();
+            thumb.Dispose();
 
             //save the image
             newImage.Save(path + ".thumb.jpg", codecInfo, encodingParameters);

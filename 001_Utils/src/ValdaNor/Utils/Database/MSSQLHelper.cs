@@ -34,7 +34,7 @@ namespace ValdaNor.Utils.Database {
 			if (result is T)
 				return (T)result;
 			else
-				throw new InvalidCastException( string.Format( "Can't convert from {0}", result.GetType().FullName ));
+				throw new InvalidCastException( string.Format( "Can't convert from {0}", result == null ? "null" : result.GetType().FullName ));
 		}
 
 		public int ExecuteNonQuery( string sqlText ) {
