@@ -23,7 +23,7 @@ public class UploadSiteTests
     {
         UriBuilder builder = new UriBuilder(SiteUrl + "/UploadHttpHandler.ashx");
         builder.Query = string.Format("UploadCategory={0}&UploadCategoryID={1}&UploadFileExtension={2}&UploadFileName={3}&UploadFileGUID={4}&UploadFileDescription={5}&UploadFileDocType={6}&UploadFileDocTName={7}&UploadIsLastChunk={8}",
-            "Customer", categoryId, extension, fileName, guid, "Site plans", "2", documentType, last ? "LastChunk" : string.Empty);
+            "Customer", categoryId, extension, Uri.EscapeDataString(fileName), guid, Uri.EscapeDataString("Site plans"), "2", Uri.EscapeDataString(documentType), last ? "LastChunk" : string.Empty);
         HttpWebRequest request = (HttpWebRequest)WebRequest.Create(builder.Uri);
         request.Method = "POST";
         using (Stream stream = request.GetRequestStream())

@@ -253,9 +253,8 @@ namespace HybridUploader
 
             DocumentType cat = cmbCategory.SelectedItem as DocumentType;
 
-            // With no selected item cat is null and reading DocType throws, so the combo box needs
-            // a selection before the mouse enters it.
-            string docType = cat.DocType;
+            // With no selected item there is no document type to show, so the tool tip is cleared.
+            string docType = (cat != null) ? cat.DocType : null;
 
             ToolTipService.SetToolTip(cmbCategory, docType);
         }
@@ -296,14 +295,15 @@ namespace HybridUploader
                 }
                 else
                 {
-                    // If the file is gone from disk nothing happens. IsProcessing stays true and
-                    // the chain stops with no message.
+                    // If the file is gone from disk the chain stops with a message, and the
+                    // buttons work again.
                     if (CurrentFileToUpload.File.Exists)
                     {
                         //load the file in stream
                         Stream fileStream = CurrentFileToUpload.File.OpenRead();
 
                         CurrentFileBytes = GetStreamBytes(fileStream);
+                        fileStream.Close();
 
                         CurrentFileToUpload.FileStatus = Status.Uploading;
 
@@ -314,6 +314,11 @@ namespace HybridUploader
 
                         UploadChunkBytes();
 
+                    }
+                    else
+                    {
+                        IsProcessing = false;
+                        MessageBoxSafeThread("The file " + CurrentFileToUpload.File.Name + " can't be found.", false);
                     }
                 }
             }
@@ -392,31 +397,36 @@ namespace HybridUploader
                 }
                 catch (UnauthorizedAccessException UnAut)
                 {
-                    // Each failure while opening the image leaves IsProcessing true, so the
-                    // buttons stay blocked after the message.
-                    IsProcessing = true;
-                    MessageBox.Show(UnAut.Message);
+                    // Each failure while opening the image clears IsProcessing, so the buttons
+                    // work again after the message, which is shown on the UI thread.
+                    IsProcessing = false;
+                    MessageBoxSafeThread(UnAut.Message, false);
                 }
                 catch (DirectoryNotFoundException DirNotFound)
                 {
-                    IsProcessing = true;
-                    MessageBox.Show(DirNotFound.Message);
+                    IsProcessing = false;
+                    MessageBoxSafeThread(DirNotFound.Message, false);
                 }
                 catch (IOException IOx)
                 {
-                    IsProcessing = true;
-                    MessageBox.Show(IOx.Message);
+                    IsProcessing = false;
+                    MessageBoxSafeThread(IOx.Message, false);
                 }
                 catch (ImageFormatException ImgFormatExc)
                 {
-                    IsProcessing = true;
-                    MessageBox.Show(ImgFormatExc.Message);
+                    IsProcessing = false;
+                    MessageBoxSafeThread(ImgFormatExc.Message, false);
                 }
                 catch (NotSupportedException NotSuppExc)
                 {
-                    IsProcessing = true;
-                    MessageBox.Show(NotSuppExc.Message);
+                    IsProcessing = false;
+                    MessageBoxSafeThread(NotSuppExc.Message, false);
                 }
+            }
+            else
+            {
+                IsProcessing = false;
+                MessageBoxSafeThread("The file " + CurrentFileToUpload.File.Name + " can't be found.", false);
             }
         }
 
@@ -450,6 +460,7 @@ namespace HybridUploader
                     else
                     {
                         CurrentFileToUpload.FileStatus = Status.Pending; //Start over and try to upload again
+                        IsProcessing = false;
                     }
                 });
 
@@ -463,8 +474,8 @@ namespace HybridUploader
                 {
                     if (img.PixelHeight > 100)
                     {
-                        // GetNewSize truncates, so a very narrow image can end up 0 pixels wide.
-                        // Example: 1 by 300 gives 0.
+                        // GetNewSize gives at least 1, so a very narrow image is 1 pixel wide.
+                        // Example: 1 by 300 gives 1.
                         int proportionalWidth = GetNewSize(img.PixelHeight, 100, img.PixelWidth);
 
                         //verify size just to be sure
@@ -585,9 +596,8 @@ namespace HybridUploader
         /// <param name="e"></param>
         private void ImageResized_Failed(object sender, UnhandledExceptionEventArgs e)
         {
-            // IsProcessing stays true here, so Add, Upload and Clear all ignore clicks until the
-            // control is reloaded.
-            IsProcessing = true;
+            // IsProcessing is cleared, so Add, Upload and Clear work again after the message.
+            IsProcessing = false;
             MessageBoxSafeThread("There was an error loading the FileStream into a ExtendedImage", false);
         }
 
@@ -626,11 +636,11 @@ namespace HybridUploader
         private int GetNewSize(int currentSize, int newSize, int sizeToModify)
         {
             // The ratio is the current size over the target, and the other side is divided by it,
-            // truncating toward zero. Example: currentSize 800, newSize 100, sizeToModify 400
-            // gives 800 / 100 = 8 and 400 / 8 = 50.
+            // truncating toward zero but never below 1. Example: currentSize 800, newSize 100,
+            // sizeToModify 400 gives 800 / 100 = 8 and 400 / 8 = 50.
             double ratio = (double)currentSize / newSize;
             double result = sizeToModify / ratio;
-            int proportionalSize = (int)result;
+            int proportionalSize = Math.Max((int)result, 1);
             return proportionalSize;
         }
 
@@ -695,21 +705,25 @@ namespace HybridUploader
                     documentType = CurrentFileToUpload.FileDocumentType;
                 }
 
+                // The free-text values are escaped, so '&', '=', '#', '+' or spaces in them reach
+                // the server as they are.
+                string fileName = Uri.EscapeDataString(CurrentFileToUpload.File.Name);
+                description = Uri.EscapeDataString(description ?? string.Empty);
+                documentType = Uri.EscapeDataString(documentType ?? string.Empty);
+
                 // A chunk is sent with UploadIsLastChunk empty while more bytes remain past it,
                 // and with "LastChunk" when this chunk reaches or passes the end. Example:
                 // 5,000,000 bytes gives chunks at offsets 0 and 2,097,152 without the flag and the
                 // one at 4,194,304 with it.
                 if (NextChunkSize < CurrentFileBytes.Length)
                 {
-                    // Values go into the query without escaping, so a description or name
-                    // containing '&' or '=' changes the fields the server reads.
                     uploadURLFormat.AppendFormat("UploadCategory={0}&UploadCategoryID={1}&UploadFileExtension={2}&UploadFileName={3}&UploadFileGUID={4}&UploadFileDescription={5}&UploadFileDocType={6}&UploadFileDocTName={7}&UploadIsLastChunk={8}",
-                              UploadCategory, UploadCategoryID, CurrentFileToUpload.FileExtension, CurrentFileToUpload.File.Name, CurrentFileToUpload.FileGUID, description, documentTypeID, documentType, string.Empty);
+                              UploadCategory, UploadCategoryID, CurrentFileToUpload.FileExtension, fileName, CurrentFileToUpload.FileGUID, description, documentTypeID, documentType, string.Empty);
                 }
                 else
                 {
                     uploadURLFormat.AppendFormat("UploadCategory={0}&UploadCategoryID={1}&UploadFileExtension={2}&UploadFileName={3}&UploadFileGUID={4}&UploadFileDescription={5}&UploadFileDocType={6}&UploadFileDocTName={7}&UploadIsLastChunk={8}",
-                              UploadCategory, UploadCategoryID, CurrentFileToUpload.FileExtension, CurrentFileToUpload.File.Name, CurrentFileToUpload.FileGUID, description, documentTypeID, documentType, "LastChunk");
+                              UploadCategory, UploadCategoryID, CurrentFileToUpload.FileExtension, fileName, CurrentFileToUpload.FileGUID, description, documentTypeID, documentType, "LastChunk");
                 }
 
                 UriBuilder builder = new UriBuilder(ASHXPath);
@@ -823,17 +837,25 @@ namespace HybridUploader
                 }
                 catch (OutOfMemoryException OutOfMem)
                 {
-                    // These read failures clear IsProcessing, but the code still goes on to the
-                    // offset check below, so the chunk chain carries on.
+                    // These read failures clear IsProcessing and stop the chunk chain, since later
+                    // chunks would have no GUID to join them to.
                     IsProcessing = false;
                     MessageBoxSafeThread(OutOfMem.Message, false);
+                    return;
                 }
                 catch (IOException IOx)
                 {
                     IsProcessing = false;
                     MessageBoxSafeThread(IOx.Message, false);
+                    return;
+                }
+                finally
+                {
+                    reader.Close();
                 }
             }
+
+            response.Close();
 
             //additional check for the last uploaded chunk
             if (OffSet < CurrentFileBytes.Length)

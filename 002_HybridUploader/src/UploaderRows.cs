@@ -24,6 +24,8 @@ namespace HybridUploader
         {
             FileToUpload ftu = this.DataContext as FileToUpload;
         
+            // A row loaded again keeps a single subscription.
+            ftu.PropertyChanged -= Model_PropertyChanged;
             ftu.PropertyChanged += Model_PropertyChanged;
         }
 
