@@ -118,6 +118,7 @@ public class UploadSiteTests
 
         Assert.Equal(HttpStatusCode.BadRequest, SendChunk("../../escaped.txt", ".txt", guid, "Budgets", true, Encoding.ASCII.GetBytes("y"), out body));
         Assert.Equal(HttpStatusCode.BadRequest, SendChunk("plan.txt", ".txt", "", "../../../Elsewhere", true, Encoding.ASCII.GetBytes("z"), out body));
+        Assert.Equal(HttpStatusCode.BadRequest, SendChunk("../../escaped.txt", ".txt", "", "Budgets", true, Encoding.ASCII.GetBytes("v"), out body));
         Assert.Equal(HttpStatusCode.BadRequest, SendChunk("", ".txt", guid, "Budgets", true, Encoding.ASCII.GetBytes("w"), out body));
         Assert.False(File.Exists(Path.Combine(AspNet.SiteFolder, "Documents", "Customer", "escaped.txt")));
         Assert.False(Directory.Exists(Path.Combine(AspNet.SiteFolder, "Documents", "Elsewhere")));

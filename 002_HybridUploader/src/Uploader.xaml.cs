@@ -820,7 +820,19 @@ namespace HybridUploader
 
             HttpWebRequest request = (HttpWebRequest)asynchResult.AsyncState;
 
-            HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(asynchResult);
+            HttpWebResponse response;
+            try
+            {
+                response = (HttpWebResponse)request.EndGetResponse(asynchResult);
+            }
+            catch (WebException WebExc)
+            {
+                // A chunk the server refused or failed stops the chain with a message, and the
+                // buttons work again.
+                IsProcessing = false;
+                MessageBoxSafeThread(WebExc.Message, false);
+                return;
+            }
 
             // Only the first response of a file carries a GUID to keep. Later chunks send that
             // GUID in the query and their responses are not read here, so the first chunk must

@@ -67,7 +67,12 @@ namespace HybridUploader.Web
                 }
 
                 context.Response.Write(uploadFileGUID);
-                context.Response.Flush();
+
+                //Um arquivo de um só pedaço é tratado abaixo ainda nesta resposta, que então só sai ao final, para que uma falha chegue ao Silverlight como erro.
+                if (!uploadIsLastChunk)
+                {
+                    context.Response.Flush();
+                }
             }
             else
             {
