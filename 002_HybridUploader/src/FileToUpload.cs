@@ -14,7 +14,7 @@ namespace HybridUploader
     {
 
 
-        PropertyChangedEventHandler propertyChanged;
+        public event PropertyChangedEventHandler PropertyChanged;
         Dispatcher dsp;
 
         /// <summary>
@@ -25,9 +25,9 @@ namespace HybridUploader
         {
             dsp.BeginInvoke(() =>
             {
-                if (propertyChanged != null)
+                if (PropertyChanged != null)
                 {
-                    propertyChanged(this, new PropertyChangedEventArgs(property));
+                    PropertyChanged(this, new PropertyChangedEventArgs(property));
                 }
             });
         }
@@ -43,36 +43,6 @@ namespace HybridUploader
             this.fileExtension = this.file.Extension;
             this.dsp = dsp;
             this.fileSize = GetFileSize();
-        }
-
-        /// <summary>
-        /// Lock-free add and remove: retries the compare-exchange until no other thread changed the
-        /// handler list in between, so concurrent subscriptions are not lost.
-        /// </summary>
-        public event PropertyChangedEventHandler PropertyChanged
-        {
-            add
-            {
-                PropertyChangedEventHandler handler = propertyChanged;
-                PropertyChangedEventHandler nextHandler;
-                do
-                {
-                    nextHandler = handler;
-                    PropertyChangedEventHandler fieldValue = nextHandler + value;
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.propertyChanged, fieldValue, nextHandler);
-                } while (handler != nextHandler);                
-            }
-            remove
-            {
-                PropertyChangedEventHandler handler = propertyChanged;
-                PropertyChangedEventHandler nextHandler;
-                do
-                {
-                    nextHandler = handler;
-                    PropertyChangedEventHandler fieldValue = nextHandler - value;
-                    handler = System.Threading.Interlocked.CompareExchange(ref this.propertyChanged, fieldValue, nextHandler);
-                } while (handler != nextHandler);                
-            }
         }
 
         public FileInfo File
@@ -177,7 +147,7 @@ namespace HybridUploader
             else
             {
                 FileToUpload ftu = (FileToUpload)obj;
-                return ((this.File.Name == ftu.File.Name));
+                return this.File.Name == ftu.File.Name;
             }
         }
 
