@@ -217,11 +217,11 @@ namespace HybridUploader.Web
 
             //Prepara o padrão para verificar se existe algum arquivo com o mesmo nome, ordenar e retornar o de maior ordenação
             Regex pattern = new Regex(searchPattern);
-            Match coordinated = null;
+            Match coincidence = null;
             foreach (string copy in allCopies)
             {
-                coordinated = pattern.Match(copy);
-                value = Int32.Parse(coordinated.Groups[1].ToString());
+                coincidence = pattern.Match(copy);
+                value = Int32.Parse(coincidence.Groups[1].ToString());
 
                 if (value > highestValue)
                 {
@@ -229,7 +229,7 @@ namespace HybridUploader.Web
                 }
             }
 
-            return highestValue = highestValue + 1;
+            return highestValue + 1;
         }
 
         /// <summary>
