@@ -255,10 +255,10 @@ public class DMMembershipProvider : MembershipProvider
 
             // The function result is read as a short; a result of another type or a null makes the
             // generic conversion in the helper fail rather than return false.
-            short b = cumHelper.ExecuteScalar<short>(SPNAME, CommandType.Text, arg);
+            short access = cumHelper.ExecuteScalar<short>(SPNAME, CommandType.Text, arg);
 
             // Any positive value grants access; zero and negatives deny it.
-            if (b > 0)
+            if (access > 0)
             {
                 return true;
             }
@@ -438,7 +438,7 @@ public class DMMembershipProvider : MembershipProvider
     public override MembershipUser GetUser(string username, bool userIsOnline)
     {
 
-       MembershipUser md1=null;
+       MembershipUser user=null;
        try
        {
             // A different procedure from the schema-qualified "[security].[sGetUser]" used by the
@@ -464,7 +464,7 @@ public class DMMembershipProvider : MembershipProvider
             {
                 // userIsOnline is ignored and no last-activity date is updated; every date is the
                 // time of the read.
-                md1 = new MembershipUser(_name
+                user = new MembershipUser(_name
                       , dr["UserLogon"].ToString()
                       , dr["UserID"]
                       , dr["UserEmail"].ToString()
@@ -492,7 +492,7 @@ public class DMMembershipProvider : MembershipProvider
        }
 
         // Null means the logon was not found.
-        return md1;
+        return user;
     }
 
     /// <summary>

@@ -75,18 +75,18 @@ public class DMRoleProvider : RoleProvider
         get
         {
             string q;
-            int x = 0;
+            int rolesAmount = 0;
             q = "SELECT COUNT(*) FROM tbl_roles";
             try
             {
                 // This counts every row in tbl_roles, without filtering by ApplicationName.
-                x = cumHelper.ExecuteScalar<int>(q);
+                rolesAmount = cumHelper.ExecuteScalar<int>(q);
             }
             catch (SqlException ex)
             {
                 throw ex;
             }
-            return (x);
+            return (rolesAmount);
         }
     }
 
