@@ -229,8 +229,8 @@ namespace HybridUploader
         private void CmbBulkCategory_Loaded(object sender, RoutedEventArgs e)
         {
             DocumentTypes docTypes = new DocumentTypes();
-            // 9 is passed as a number with no meaning shown here, and BOpt is passed along so the
-            // binder can fill the bulk document type.
+            // The list holds the document types of company 9, and BOpt is passed along so the
+            // binder can select the bulk document type.
             docTypes.BindComboBoxWithDocumentTypes(9, CmbBulkCategory, BOpt);
         }
 
@@ -876,9 +876,8 @@ namespace HybridUploader
             }
             else
             {
-                // FileStatus must become Complete before StartUploadingFile runs, otherwise
-                // PendingFiles would never pick this file again only by luck of its status. The
-                // current file reference is cleared so the next call takes a fresh one.
+                // The file is marked Complete before StartUploadingFile looks for the next Pending
+                // file, and the current file reference is cleared so the next call takes a fresh one.
                 CurrentFileBytes = null;                                                    //clear the bytes from the memory
                 CurrentFileToUpload.FileUploadPercentage = 100;                             //Set the progress bar @ 100%, Done uploading
                 CurrentFileToUpload.FileStatus = Status.Complete;                           //Set the file to be uploaded Done and move to the next element 
